@@ -125,8 +125,8 @@ public class PlayBattleController : MonoBehaviour
     // ClickResumeButton function
     public void ClickResumeButton()
     {
-        // Resume always sets speed 1, whatever speed button was selected before.
-        Time.timeScale = 1;
+        // Resume restores the speed of the selected speed button.
+        SetSpeed(GameManager.manager.GetCurrentSpeed());
         GameManager.manager.SetState(currentState);
         overlay.SetActive(false);
         options.SetActive(false);

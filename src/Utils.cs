@@ -179,6 +179,7 @@ public class NetworkController : MonoBehaviour
             // Watting for connection
             WaitingForConnection();
 
+            GameManager.manager.SetNetwork(true);
             Debug.Log("[" + UNIQUE_NAME + "] Main socket is opened.");
         }
         catch(Exception ex) {
@@ -189,8 +190,8 @@ public class NetworkController : MonoBehaviour
 
     // Watting for accepting client socket as async function
     public void WaitingForConnection() {
-        // Accepts a single connection; AcceptClient never calls this again, so each call admits at
-        // most one more client.
+        // Accepts one connection; AcceptClient calls this again while fewer than maxClients are
+        // connected.
         mainSock.BeginAccept(AcceptClient, null);
         Debug.Log("[" + UNIQUE_NAME + "] Wainting for new connection...");
     }
@@ -208,6 +209,9 @@ public class NetworkController : MonoBehaviour
         Debug.Log(string.Format("[{0}] New client has been connected as Index {1}. (total clients: {2})", UNIQUE_NAME, clientNo, connectedClients.Count));
 
         clientNo += 1;
+
+        if(connectedClients.Count < maxClients)
+            WaitingForConnection();
 
         // Only in BATTLE mode does the first receive start; in other modes the socket is stored
         // but nothing is read from it.
@@ -250,6 +254,7 @@ public class NetworkController : MonoBehaviour
         try {
             mainSock.Close();
             mainSock.Dispose();
+            GameManager.manager.SetNetwork(false);
             Debug.Log("[" + UNIQUE_NAME + "] Main socketet has been closed.");
         }
         catch(Exception e) {
