@@ -13,7 +13,7 @@ using Xunit;
 // Runs the game as the example joins it, one fixed step at a time.
 public static class Play
 {
-    // A new game as the menu leaves it; the map index keeps OnEnable off that map
+    // A new game as the menu leaves it, its socket open; the map index keeps OnEnable off that map
     public static void Start(MODE mode, int stage, int latestMapIndex = -1)
     {
         Time.timeScale = 1;
@@ -22,7 +22,7 @@ public static class Play
         Engine.FixedStep();
         Scenes.Start(mode, stage);
         GameManager.manager.SetLatestMapIndex(latestMapIndex);
-        Engine.FixedStep();
+        Until(() => GameManager.manager.GetNetwork());
     }
 
     public static void Until(Func<bool> done)
@@ -32,6 +32,17 @@ public static class Play
         {
             Assert.True(watch.ElapsedMilliseconds < 20000, "timed out");
             Engine.FixedStep();
+        }
+    }
+
+    // Waits for the socket threads, with no step run
+    public static void Wait(Func<bool> done)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!done())
+        {
+            Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
+            Thread.Sleep(1);
         }
     }
 
@@ -73,13 +84,13 @@ public class Client : IDisposable
     public void Send(string message)
     {
         socket.Send(Encoding.UTF8.GetBytes(message + "\n"));
-        WaitForCommand();
+        Play.Wait(() => GameManager.manager.IsCommand());
     }
 
     public void Close()
     {
         socket.Close();
-        WaitForCommand();
+        Play.Wait(() => GameManager.manager.IsCommand());
     }
 
     // The next state or END, running the game until it comes
@@ -93,16 +104,6 @@ public class Client : IDisposable
     public bool IsClosed() => socket.Poll(0, SelectMode.SelectRead) && socket.Available == 0;
 
     public void Dispose() => socket.Dispose();
-
-    private void WaitForCommand()
-    {
-        Stopwatch watch = Stopwatch.StartNew();
-        while (!GameManager.manager.IsCommand())
-        {
-            Assert.True(watch.ElapsedMilliseconds < 5000, "command not received");
-            Thread.Sleep(1);
-        }
-    }
 
     private string Take()
     {
