@@ -18,7 +18,6 @@ public class Tank : MonoBehaviour
     public int timeout = 500; // Fixed steps to wait for a command, ten seconds at speed 1
 
     private int playerNo = 0;
-    private string team = string.Empty;
     private string tankName = string.Empty; // A1, B1, ... as on the map
     private string direction = "R"; // U, R, D, L
     private int[] position = { 0, 0 };
@@ -33,7 +32,6 @@ public class Tank : MonoBehaviour
 
     public void InitPlayer(int no, string team, string name) {
         playerNo = no;
-        this.team = team;
         tankName = name;
         // A nickname given by INIT is kept
         if(nickname.Length == 0)
