@@ -26,6 +26,7 @@ public class Tank : MonoBehaviour
     // Network Parameter
     private Socket socket;
     private bool isWaiting = false;
+    private bool isReceiving = false; // A receive of its own is pending
     private int waitingSteps = 0;
 
     /* Player Setting Functions */
@@ -69,7 +70,11 @@ public class Tank : MonoBehaviour
         socket = GameObject.Find("Network Controller").GetComponent<NetworkController>().GetCilent(clientNo);
     }
 
+    // One receive at a time, so two messages never race for the one command slot
     public void ReceiveFromClient() {
+        if(isReceiving)
+            return;
+        isReceiving = true;
         GameObject.Find("Network Controller").GetComponent<NetworkController>().ReceiveFromClient(socket);
     }
 
@@ -129,6 +134,7 @@ public class Tank : MonoBehaviour
 
     // Handle a message of the client: INIT <nickname>, <U|R|D|L> <A|S|F> [M], or "" when closed
     public void HandleCommand(string message) {
+        isReceiving = false;
         command = message.Trim();
         GameManager.manager.SetTurnGoing(true);
         Debug.Log(string.Format("[{0}] {1} ({2}): {3}", UNIQUE_NAME, tankName, nickname, command));
@@ -137,6 +143,9 @@ public class Tank : MonoBehaviour
         if(words[0].Equals("INIT")) {
             if(words.Length > 1)
                 nickname = command.Substring(5).Trim();
+            // No turn: a waiting tank goes on waiting for its command
+            if(isWaiting)
+                ReceiveFromClient();
             return;
         }
 

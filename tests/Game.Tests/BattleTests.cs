@@ -23,11 +23,11 @@ public class BattleTests
         bob.Send("D S");
         Play.Steps(2);
         GameObject panel = GameObject.Find("Player Panel 1");
-        Assert.Equal("bob", Panel(panel, "Player Name"));
-        Assert.Equal("■■■", Panel(panel, "Tank Health"));
-        Assert.Equal("× 99", Panel(panel, "Missiles"));
-        Assert.Equal("D S", Panel(panel, "Command Box"));
-        Assert.Equal("alice", Panel(GameObject.Find("Player Panel 0"), "Player Name"));
+        Assert.Equal("bob", Play.Panel(panel, "Player Name"));
+        Assert.Equal("■■■", Play.Panel(panel, "Tank Health"));
+        Assert.Equal("× 99", Play.Panel(panel, "Missiles"));
+        Assert.Equal("D S", Play.Panel(panel, "Command Box"));
+        Assert.Equal("alice", Play.Panel(GameObject.Find("Player Panel 0"), "Player Name"));
         alice.Read();
     }
 
@@ -49,7 +49,7 @@ public class BattleTests
         }
         alice.Read();
         Assert.Equal(10, game.players[1].GetComponent<Tank>().health);
-        Assert.Equal("■", Panel(GameObject.Find("Player Panel 1"), "Tank Health"));
+        Assert.Equal("■", Play.Panel(GameObject.Find("Player Panel 1"), "Tank Health"));
 
         // The third hit takes B1 off the map, and its turns are skipped
         alice.Send("R F");

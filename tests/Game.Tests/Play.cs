@@ -56,6 +56,15 @@ public static class Play
 
     public static string Text(GameObject gameObject) => gameObject.GetComponentInChildren<Text>().text;
 
+    // The text of a player panel's child
+    public static string Panel(GameObject panel, string child)
+    {
+        for (int i = 0; i < panel.transform.childCount; i++)
+            if (panel.transform.GetChild(i).name == child)
+                return Text(panel.transform.GetChild(i).gameObject);
+        return null;
+    }
+
     public static string Popup() => Scenes.popup.activeSelf ? Text(Scenes.popup) : null;
 
     // Cell (x, y) of a state's map

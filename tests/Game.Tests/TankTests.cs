@@ -10,20 +10,26 @@ public class TankTests
     {
         Play.Start(MODE.STAGE, 2, 1); // map 2_0
         using Client client = new Client();
+        GameController game = Play.Get<GameController>("Game Controller");
+        Play.Until(() => game.players.Count > 0);
+
+        // INIT, the first state and the first command at once, with no step in between
+        client.Send("INIT bob");
         string state = client.Read();
         Assert.StartsWith("10 8 2\n", state);
         Assert.Equal("A1", Play.Cell(state, 0, 1));
         Assert.Equal("B1", Play.Cell(state, 6, 5));
         Assert.EndsWith("\nA1 100 R 1 0\nB1 10\nH 10\nX 10", state);
-
-        client.Send("INIT bob");
-        Play.Steps(2);
-        GameController game = Play.Get<GameController>("Game Controller");
+        client.Send("L A");
+        Thread.Sleep(100);
         Tank tank = game.players[0].GetComponent<Tank>();
-        Assert.Equal("bob", tank.nickname);
+        state = client.Read();
+        Assert.Equal("bob", Play.Panel(game.playerPanels[0], "Player Name"));
+        Assert.Equal(1, tank.turn);
 
         // Off the map, into water, into rock: the tank stays and the turn counts
-        foreach (string command in new[] { "L A", "U A", "R A" })
+        Assert.Equal("A1", Play.Cell(state, 0, 1));
+        foreach (string command in new[] { "U A", "R A" })
         {
             client.Send(command);
             state = client.Read();
