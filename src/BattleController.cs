@@ -28,7 +28,8 @@ public class BattleController : MonoBehaviour
         networkController.GetComponent<NetworkController>().OpenMainSocket(6);
     }
 
-    // Give each connecting client a tank
+    // Give each connecting client a tank: clients are numbered from 0, and those that connect
+    // within one step share the one connecting-client value
     void FixedUpdate()
     {
         GameManager gmr = GameManager.manager;
@@ -36,9 +37,11 @@ public class BattleController : MonoBehaviour
         int clientNo = gmr.GetConnectingClient();
         if(clientNo >= 0) {
             gmr.SetConnectingClient(-1);
-            newestTank = Instantiate(tankPrefab, networkController.transform);
-            newestTank.GetComponent<Tank>().AssignSocket(clientNo);
-            Debug.Log(string.Format("[{0}] Tank for client {1} is ready. (total tanks: {2})", UNIQUE_NAME, clientNo, networkController.transform.childCount));
+            for(int no = networkController.transform.childCount; no <= clientNo; no++) {
+                newestTank = Instantiate(tankPrefab, networkController.transform);
+                newestTank.GetComponent<Tank>().AssignSocket(no);
+                Debug.Log(string.Format("[{0}] Tank for client {1} is ready. (total tanks: {2})", UNIQUE_NAME, no, networkController.transform.childCount));
+            }
         }
 
         // INIT names the newest tank

@@ -114,11 +114,18 @@ public class BattleTests
         using Client carol = Battle.Join("carol");
     }
 
-    private static string Panel(GameObject panel, string child)
+    [Fact]
+    public void ClientsThatConnectAtOnceEachGetATank()
     {
-        for (int i = 0; i < panel.transform.childCount; i++)
-            if (panel.transform.GetChild(i).name == child)
-                return Play.Text(panel.transform.GetChild(i).gameObject);
-        return null;
+        Play.Start(MODE.BATTLE, 1);
+        using Client first = new Client(), second = new Client();
+        Play.Wait(() => GameManager.manager.GetConnectingClient() == 1);
+        Play.Steps(1);
+        Assert.Equal(2, GameObject.Find("Network Controller").transform.childCount);
+
+        Battle.Begin();
+        Assert.Equal("A1 30 R 99 99", Play.Line(first.Read(), 4));
+        first.Send("U S");
+        Assert.Equal("B1 30 L 99 99", Play.Line(second.Read(), 4));
     }
 }
