@@ -80,6 +80,11 @@ public class Tank : MonoBehaviour
 
     // Send the game state and wait for the command of this turn
     public void SendMapToClient() {
+        // A client that closed before its turn ends the game on its turn
+        if(!socket.Connected) {
+            EndGame(true);
+            return;
+        }
         MapController mapScript = GameObject.Find("Map Controller").GetComponent<MapController>();
         string[,] map = mapScript.GetMap();
 
@@ -134,6 +139,9 @@ public class Tank : MonoBehaviour
 
     // Handle a message of the client: INIT <nickname>, <U|R|D|L> <A|S|F> [M], or "" when closed
     public void HandleCommand(string message) {
+        // "" while this tank's socket is open tells of another client's close: go on waiting
+        if(message.Length == 0 && socket.Connected)
+            return;
         isReceiving = false;
         command = message.Trim();
         GameManager.manager.SetTurnGoing(true);

@@ -139,7 +139,7 @@ public class NetworkController : MonoBehaviour
     private const int PORT = 8747; // Port Number
     private Socket mainSock; // Maine socket to accept
     /// <summary>
-    /// Written from the accept callback thread and read from the main thread with no lock.
+    /// Written from the accept callback thread and read from the main thread, each under its lock.
     /// </summary>
     private Dictionary<int, Socket> connectedClients = new Dictionary<int, Socket>(); // Client socket dictionary
     private int clientNo = 0; // Client number, not the index
@@ -155,7 +155,8 @@ public class NetworkController : MonoBehaviour
     // Get client socket by index
     public Socket GetCilent(int clientNo)
     {
-        return connectedClients[clientNo];
+        lock(connectedClients)
+            return connectedClients[clientNo];
     }
 
     // Open socket to accept
@@ -200,11 +201,19 @@ public class NetworkController : MonoBehaviour
     public void AcceptClient(IAsyncResult ar) {
         // Runs on a thread-pool thread, not Unity's main thread, so the GameManager calls below
         // happen off the main thread.
-        Socket connectedSock = mainSock.EndAccept(ar);
+        Socket connectedSock;
+        try {
+            connectedSock = mainSock.EndAccept(ar);
+        }
+        catch(Exception ex) when (ex is ObjectDisposedException || ex is SocketException { SocketErrorCode: SocketError.OperationAborted }) {
+            // CloseConnection closed the main socket while this accept waited
+            return;
+        }
 
         // Keys come from clientNo, which only grows, so a slot number is never reused for a later
         // connection even after CloseConnection clears the dictionary.
-        connectedClients.Add(clientNo, connectedSock);
+        lock(connectedClients)
+            connectedClients.Add(clientNo, connectedSock);
         GameManager.manager.SetConnectingClient(clientNo);
         Debug.Log(string.Format("[{0}] New client has been connected as Index {1}. (total clients: {2})", UNIQUE_NAME, clientNo, connectedClients.Count));
 
@@ -231,9 +240,18 @@ public class NetworkController : MonoBehaviour
     // After message received from client, executed as async function
     private void DataReceived(IAsyncResult ar) {
         AsyncObject obj = (AsyncObject)ar.AsyncState;
-        // A zero-byte result means the peer closed; it still passes an empty string on as a
-        // command.
-        int received = obj.workingSocket.EndReceive(ar);
+        int received;
+        try {
+            received = obj.workingSocket.EndReceive(ar);
+        }
+        catch(Exception ex) when (ex is ObjectDisposedException || ex is SocketException { SocketErrorCode: SocketError.OperationAborted }) {
+            // CloseConnection closed the socket while this receive waited
+            return;
+        }
+        // A zero-byte result means the client closed: its socket is closed here, and the empty
+        // command tells the tank that holds this socket (Tank.HandleCommand).
+        if(received == 0)
+            obj.workingSocket.Close();
         Byte[] buffer = new Byte[received];
         Array.Copy(obj.buffer, buffer, received);
 
@@ -264,13 +282,15 @@ public class NetworkController : MonoBehaviour
         
         // The main socket is closed first so no new client can be added while this loop runs over
         // the dictionary.
-        foreach(KeyValuePair<int, Socket> pair in connectedClients)
-        {
-            pair.Value.Close();
-            pair.Value.Dispose();
-            Debug.Log(string.Format("[{0}] Client connection closed.(Index {1})", UNIQUE_NAME, pair.Key));
+        lock(connectedClients) {
+            foreach(KeyValuePair<int, Socket> pair in connectedClients)
+            {
+                pair.Value.Close();
+                pair.Value.Dispose();
+                Debug.Log(string.Format("[{0}] Client connection closed.(Index {1})", UNIQUE_NAME, pair.Key));
+            }
+            connectedClients.Clear();
         }
-        connectedClients.Clear();
     }
 
     // OnDestroy Event handler

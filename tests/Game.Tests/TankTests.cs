@@ -92,6 +92,20 @@ public class TankTests
             Play.Until(() => Play.Popup() != null);
             Assert.Equal("Team A 승리\n\n(bob의 응답이 시간을 초과하였습니다.)", Play.Popup());
         }
+
+        // B1 closes on A1's turn, with no INIT: A1 plays on, and B1 loses on its turn
+        Play.Start(MODE.BATTLE, 1);
+        using (Client alice = Battle.Join("alice"), bob = new Client())
+        {
+            Play.Until(() => GameObject.Find("Network Controller").transform.childCount == 2);
+            Battle.Begin();
+            alice.Read();
+            bob.Close();
+            Play.Steps(1);
+            alice.Send("U S");
+            Play.Until(() => Play.Popup() != null);
+            Assert.Equal("Team A 승리\n\n(B1의 연결이 끊어졌습니다.)", Play.Popup());
+        }
     }
 
     [Fact]
