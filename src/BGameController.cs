@@ -336,7 +336,7 @@ public class BGameController : MonoBehaviour
         string strClient = gmr.GetConnectingClient().ToString();
 
         string debugText = "==== GameManager ====\n";
-        debugText += ("MODE".PadRight(10) +  "STAGE".PadRight(10) + "PROCEED".PadRight(10) + "NETWORK".PadRight(10) + "CLIENT".PadRight(10) + "\n");
+        debugText += ("MODE".PadRight(10) +  "STATE".PadRight(10) + "PROCEED".PadRight(10) + "NETWORK".PadRight(10) + "CLIENT".PadRight(10) + "\n");
         debugText += strMode.PadRight(10) +  strState.PadRight(10) + strProceed.PadRight(10) + strNetwork.PadRight(10) + strClient.PadRight(10) + "\n";
         debugText += ("TURNGOING".PadRight(10) + "TURNPASS".PadRight(10) + "CURPLAYER".PadRight(10) + "\n");
         debugText += gmr.IsTurnGoing().ToString().PadRight(10) + gmr.IsTurnPassed().ToString().PadRight(10) + currentPlayer.ToString().PadRight(10);

@@ -1261,7 +1261,7 @@ public class GameController : MonoBehaviour
         string client = gameManager.GetConnectingClient().ToString();
 
         string debugInfos = "==== GameManager ====\n";
-        debugInfos += "MODE".PadRight(10) + "STAGE".PadRight(10) + "PROCEED".PadRight(10) + "NETWORK".PadRight(10) + "CLIENT".PadRight(10) + "\n";
+        debugInfos += "MODE".PadRight(10) + "STATE".PadRight(10) + "PROCEED".PadRight(10) + "NETWORK".PadRight(10) + "CLIENT".PadRight(10) + "\n";
         debugInfos += mode.PadRight(10) + state.PadRight(10) + proceed.PadRight(10) + network.PadRight(10) + client.PadRight(10) + "\n";
         debugInfos += "TURNGOING".PadRight(10) + "TURNPASS".PadRight(10) + "CURPLAYER".PadRight(10) + "\n";
         debugInfos += gameManager.IsTurnGoing().ToString().PadRight(10) + gameManager.IsTurnPassed().ToString().PadRight(10) + currentPlayer.ToString().PadRight(10);
