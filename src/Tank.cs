@@ -67,7 +67,7 @@ public class Tank : MonoBehaviour
     /* Network Functions */
 
     public void AssignSocket(int clientNo) {
-        socket = GameObject.Find("Network Controller").GetComponent<NetworkController>().GetCilent(clientNo);
+        socket = GameObject.Find("Network Controller").GetComponent<NetworkController>().GetClient(clientNo);
     }
 
     // One receive at a time, so two messages never race for the one command slot

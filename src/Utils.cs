@@ -153,7 +153,7 @@ public class NetworkController : MonoBehaviour
     }
 
     // Get client socket by index
-    public Socket GetCilent(int clientNo)
+    public Socket GetClient(int clientNo)
     {
         lock(connectedClients)
             return connectedClients[clientNo];
@@ -234,7 +234,7 @@ public class NetworkController : MonoBehaviour
         obj.workingSocket = socket;
         // One receive per call; DataReceived does not re-arm it, so the next command needs another
         // ReceiveFromClient call.
-        socket.BeginReceive(obj.buffer, 0, 1024, 0, DataReceived, obj);
+        socket.BeginReceive(obj.buffer, 0, obj.bufferSize, 0, DataReceived, obj);
     }
 
     // After message received from client, executed as async function
@@ -257,7 +257,7 @@ public class NetworkController : MonoBehaviour
 
         // A 1024-byte read can end mid-character or hold a partial or joined message, since TCP
         // keeps no message boundaries.
-        string text = System.Text.Encoding.UTF8.GetString(buffer);
+        string text = Encoding.UTF8.GetString(buffer);
         obj.ClearBuffer();
 
         // The command text is set before the flag, so a reader that sees the flag set also finds

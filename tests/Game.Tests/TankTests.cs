@@ -120,8 +120,8 @@ public class TankTests
         using Client first = new Client(), second = new Client(), third = new Client();
         Play.Wait(() => GameManager.manager.GetConnectingClient() == 1);
         Thread.Sleep(100);
-        Assert.NotNull(network.GetCilent(1));
-        Assert.Throws<KeyNotFoundException>(() => network.GetCilent(2));
+        Assert.NotNull(network.GetClient(1));
+        Assert.Throws<KeyNotFoundException>(() => network.GetClient(2));
 
         network.CloseConnection();
         Assert.True(first.IsClosed() && second.IsClosed());
