@@ -703,106 +703,102 @@ public class GameController : MonoBehaviour
     /// </summary>
     private void TemporalPlacing()
     {
-        GameManager gm = GameManager.manager;
-        MapController mc = mapController.GetComponent<MapController>();
+        int playerNo = 0;
+        GameObject player = Instantiate(demoTankPrefab, networkController.transform);
+        ChangeTankMaterial(player, playerNo);
 
-        int currentPlayerNo = 0;
-        GameObject currentPlayer = Instantiate(demoTankPrefab, networkController.transform);
-        ChangeTankMaterial(currentPlayer, currentPlayerNo);
-
-        int[] mapSize = mapController.GetComponent<MapController>().GetMapSize();
         int xPos = 0;
         int yPos = 1;
 
-        currentPlayer.transform.position = new Vector3(xPos, 0f, yPos);
-        temporalObjects.Add(currentPlayer);
+        player.transform.position = new Vector3(xPos, 0f, yPos);
+        temporalObjects.Add(player);
 
         if (GameManager.manager.GetCurrentStage() == 2)
         {
-            int ennemyNo = 1;
-            GameObject ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, ennemyNo);
+            int enemyNo = 1;
+            GameObject enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 6;
             yPos = 5;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
             // The y rotation of 180 or 270 degrees turns the demo enemy toward the side the player
             // starts on.
-            ennemy.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            temporalObjects.Add(enemy);
         }
         else if (GameManager.manager.GetCurrentStage() == 3)
         {
-            int ennemyNo = 1;
-            GameObject ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, ennemyNo);
+            int enemyNo = 1;
+            GameObject enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 8;
             yPos = 4;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
-            ennemy.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+            temporalObjects.Add(enemy);
         }
         else if (GameManager.manager.GetCurrentStage() == 4)
         {
             int enemyNo = 1;
-            GameObject ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, enemyNo);
+            GameObject enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 8;
             yPos = 1;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
-            ennemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+            temporalObjects.Add(enemy);
 
             enemyNo = 3;
-            ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, enemyNo);
+            enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 9;
             yPos = 5;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
-            ennemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+            temporalObjects.Add(enemy);
         }
         else if (GameManager.manager.GetCurrentStage() == 5)
         {
             int enemyNo = 1;
-            GameObject ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, enemyNo);
+            GameObject enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 19;
             yPos = 18;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
-            ennemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+            temporalObjects.Add(enemy);
 
             enemyNo = 3;
-            ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, enemyNo);
+            enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 19;
             yPos = 16;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
-            ennemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+            temporalObjects.Add(enemy);
 
             enemyNo = 5;
-            ennemy = Instantiate(demoTankPrefab, networkController.transform);
-            ChangeTankMaterial(ennemy, enemyNo);
+            enemy = Instantiate(demoTankPrefab, networkController.transform);
+            ChangeTankMaterial(enemy, enemyNo);
 
             xPos = 19;
             yPos = 14;
 
-            ennemy.transform.position = new Vector3(xPos, 0f, yPos);
-            ennemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
-            temporalObjects.Add(ennemy);
+            enemy.transform.position = new Vector3(xPos, 0f, yPos);
+            enemy.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
+            temporalObjects.Add(enemy);
         }
     }
 
@@ -824,7 +820,6 @@ public class GameController : MonoBehaviour
         int playerPlacesCount = 0;
         int directionChangeCount = 0;
         string mapData = string.Empty;
-        string directionChanges = string.Empty;
         string playerPlaces = string.Empty;
         int[] missileDamage = { 100, 0, 0, 0, 0, 0 };
         string playerDefaultDirection = "R";
@@ -933,17 +928,17 @@ public class GameController : MonoBehaviour
         // handlers before its stats and position are reset.
         if (gm.GetMode() == MODE.EVALUTION && (gm.GetCurrentStage() > 1 || (gm.GetCurrentStage() == 1 && gm.GetTrial() == 1)))
         {
-            GameObject players1 = GameObject.Find("player0");
-            players1.SetActive(false);
-            players1.SetActive(true);
+            GameObject player = GameObject.Find("player0");
+            player.SetActive(false);
+            player.SetActive(true);
             int xPos = 0;
             int zPos = 1;
             string tankName = "A1";
-            players1.transform.position = new Vector3(xPos, 0f, zPos);
-            players1.GetComponent<Tank>().InitPlayerStat(100, 90, 1, 0);
-            players1.GetComponent<Tank>().InitPlayerPosition(new int[] { xPos, zPos });
+            player.transform.position = new Vector3(xPos, 0f, zPos);
+            player.GetComponent<Tank>().InitPlayerStat(100, 90, 1, 0);
+            player.GetComponent<Tank>().InitPlayerPosition(new int[] { xPos, zPos });
             mc.SetMap(xPos,zPos, tankName);
-            players.Add(players1);
+            players.Add(player);
         }
         else
         {
