@@ -138,7 +138,7 @@ public class BGameController : MonoBehaviour
         MapController mapScript = mapController.GetComponent<MapController>();
 
         // Create connected client
-        for(int o = networkController.transform.childCount, i=0; i < o; i++) {
+        for(int childCount = networkController.transform.childCount, i=0; i < childCount; i++) {
             // The child index doubles as player number and material index: even numbers are team
             // A, odd are team B.
             int materialNo = i;
@@ -394,13 +394,9 @@ public class BGameController : MonoBehaviour
 
     private bool ReachedEnd() {
         Debug.Log(string.Format("Check if ended. A: {0}, B: {1}", turretA, turretB));
-        bool isEnd = false;
         // Only the turrets decide the game here; disconnects and timeouts are reported through the
         // fields read by EndStage.
         if(turretA <= 0 || turretB <= 0) {
-            isEnd = true;
-        }
-        if(isEnd) { 
             return true;
         }
         return false;

@@ -48,7 +48,6 @@ public class PlayBattleController : MonoBehaviour
         
     // EndStage function
     public void EndStage() {
-        GameManager gmr = GameManager.manager;
         BGameController bGameScript = bGameController.GetComponentInChildren<BGameController>();
 
         // Show End Message
